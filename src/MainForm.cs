@@ -55,7 +55,7 @@ namespace WallDesigner
                 if (dir == "" || Directory.Exists(dir) == false)
                 {
                     string docDir = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                    dir = Path.Combine(docDir, Strings.WallDesigner + "\\Layouts");
+                    dir = Path.Combine(docDir, Strings.WallDesigner, "Layouts");
                     if (Directory.Exists(dir) == false)
                     {
                         dir = docDir;

@@ -480,7 +480,7 @@ namespace WallDesigner
             try
             {
                 docs = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                right = Path.Combine(docs, Strings.WallDesigner + "\\Media");
+                right = Path.Combine(docs, Strings.WallDesigner, "Media");
                 fileList.AddRange(Directory.GetFiles(right));
             }
             catch (Exception) {
