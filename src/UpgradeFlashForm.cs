@@ -48,7 +48,7 @@ namespace WallDesigner
             // the file for x4.
             if (deviceType == DeviceType.x4)
             {
-                info.FileName = Path.Combine("Flash", "Flash147.exe");
+                info.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Flash", "Flash147.exe");
                 if (upgradeType == UpgradeType.Flash)
                 {
                     fwFile = "Flash\\dgc147.flash";
@@ -60,7 +60,7 @@ namespace WallDesigner
             }
             else
             {
-                info.FileName = Path.Combine("Flash", "Flash156.exe");
+                info.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Flash", "Flash156.exe");
                 fwFile = "Flash\\dgc156.usbfw";
             }
             // Quotes and backslashes are removed so the serial cannot end the quoted argument

@@ -84,6 +84,22 @@ static uint32_t serial_count(const char *variable)
     return count;
 }
 
+static uint32_t get_count(const char *variable, void *library, uint32_t *count)
+{
+    if (library != LIBRARY_HANDLE)
+        return BAD_HANDLE;
+    *count = serial_count(variable);
+    return OK;
+}
+
+/* The serial number goes into the caller's 512-character buffer. */
+static uint32_t get_serial_number(const char *variable, void *library, uint32_t index, char *serial)
+{
+    if (library != LIBRARY_HANDLE)
+        return BAD_HANDLE;
+    return serial_at(variable, index, serial, 512) ? NO_DEVICE : OK;
+}
+
 static CONTROLLER *controller(void *handle)
 {
     intptr_t slot = (intptr_t)handle - FIRST_DEVICE_HANDLE;

@@ -14,21 +14,8 @@ typedef struct __attribute__((packed)) {
 
 uint32_t DL8Load(void **library) { *library = LIBRARY_HANDLE; return OK; }
 
-uint32_t DL8DeviceGetCount(void *library, uint32_t *count)
-{
-    if (library != LIBRARY_HANDLE)
-        return BAD_HANDLE;
-    *count = serial_count("DL8_SERIALS");
-    return OK;
-}
-
-uint32_t DL8DeviceGetSerialNumber(void *library, uint32_t index, char *serial)
-{
-    if (library != LIBRARY_HANDLE)
-        return BAD_HANDLE;
-    return serial_at("DL8_SERIALS", index, serial, 512) ? NO_DEVICE : OK;
-}
-
+uint32_t DL8DeviceGetCount(void *library, uint32_t *count) { return get_count("DL8_SERIALS", library, count); }
+uint32_t DL8DeviceGetSerialNumber(void *library, uint32_t index, char *serial) { return get_serial_number("DL8_SERIALS", library, index, serial); }
 uint32_t DL8DeviceOpen(void *library, uint32_t index, void **handle) { return open_controller("DL8_SERIALS", "DL8", library, index, handle); }
 uint32_t DL8DeviceClose(void *handle) { return close_controller(handle); }
 uint32_t DL8DeviceUpdateFlash(void *handle) { return update_flash(handle); }

@@ -15,21 +15,8 @@ typedef struct {
 uint32_t X4Load(void **library) { *library = LIBRARY_HANDLE; return OK; }
 uint32_t X4Free(void *library) { return library == LIBRARY_HANDLE ? OK : BAD_HANDLE; }
 
-uint32_t X4DeviceGetCount(void *library, uint32_t *count)
-{
-    if (library != LIBRARY_HANDLE)
-        return BAD_HANDLE;
-    *count = serial_count("X4_SERIALS");
-    return OK;
-}
-
-uint32_t X4DeviceGetSerialNumber(void *library, uint32_t index, char *serial)
-{
-    if (library != LIBRARY_HANDLE)
-        return BAD_HANDLE;
-    return serial_at("X4_SERIALS", index, serial, 512) ? NO_DEVICE : OK;
-}
-
+uint32_t X4DeviceGetCount(void *library, uint32_t *count) { return get_count("X4_SERIALS", library, count); }
+uint32_t X4DeviceGetSerialNumber(void *library, uint32_t index, char *serial) { return get_serial_number("X4_SERIALS", library, index, serial); }
 uint32_t X4DeviceOpen(void *library, uint32_t index, void **handle) { return open_controller("X4_SERIALS", "X4", library, index, handle); }
 uint32_t X4DeviceClose(void *handle) { return close_controller(handle); }
 uint32_t X4DeviceUpdateFlash(void *handle) { return update_flash(handle); }
