@@ -35,6 +35,8 @@ static class Example
             Thread.Sleep(100);
         }
         Form window = Application.OpenForms.OfType<MainForm>().First();
+        // The page's calls run on the window's thread as its own, with its UI culture.
+        ExecutionContext.SuppressFlow();
         string line;
         while ((line = Console.ReadLine()) != null)
         {

@@ -78,7 +78,6 @@ namespace WallDesigner.Tests
                 ScriptInterface script = ui.Start();
                 script.SetLocalSetting("zoom", "150%");
                 ui.Close();
-                Settings.Default.Reload();
                 Settings.Default.LocalStorage.Clear();
                 Settings.Default.Reload();
 
