@@ -74,10 +74,12 @@ static class Example
                 property.SetValue(target, Convert(Unquote(rest), property.PropertyType));
                 return "ok";
             }
-            MethodInfo method = target.GetType().GetMethods().FirstOrDefault(m => m.Name == name && m.GetParameters().Length == Split(rest, int.MaxValue).Count);
-            if (method == null && target.GetType().GetProperty(name) != null && rest.Length == 0)
+            int argumentCount = Split(rest, int.MaxValue).Count;
+            MethodInfo method = target.GetType().GetMethods().FirstOrDefault(m => m.Name == name && m.GetParameters().Length == argumentCount);
+            PropertyInfo getter = target.GetType().GetProperty(name);
+            if (method == null && getter != null && rest.Length == 0)
             {
-                return Show(target.GetType().GetProperty(name).GetValue(target));
+                return Show(getter.GetValue(target));
             }
             if (method == null)
             {

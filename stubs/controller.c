@@ -5,6 +5,7 @@
  * written to it; UpdateFlash writes them to <STUB_FLASH_DIR>/<serial>.flash and Open starts
  * from that file when it exists, so a setting outlives a restart only once flashed.
  */
+#include <stddef.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -212,23 +213,25 @@ static uint32_t set_input_timings(void *handle, const VDIF *timings, int mode)
     return OK;
 }
 
-static uint32_t get_equalisation(void *handle, int *value)
+/* Reads one of the controller's numbered settings, given by its offset in SETTINGS. */
+static uint32_t get_level(void *handle, size_t setting, int *value)
 {
     CONTROLLER *c = controller(handle);
     if (!c)
         return BAD_HANDLE;
-    *value = c->settings.equalisation;
+    *value = *(int *)((char *)&c->settings + setting);
     return OK;
 }
 
-static uint32_t set_equalisation(void *handle, int value)
+/* Writes one of the controller's numbered settings, which takes the levels 0 to highest. */
+static uint32_t set_level(void *handle, size_t setting, int value, int highest)
 {
     CONTROLLER *c = controller(handle);
     if (!c)
         return BAD_HANDLE;
-    if (value < 0 || value > 7)
+    if (value < 0 || value > highest)
         return BAD_ARGUMENT;
-    c->settings.equalisation = value;
+    *(int *)((char *)&c->settings + setting) = value;
     return OK;
 }
 

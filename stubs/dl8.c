@@ -34,8 +34,8 @@ uint32_t DL8DeviceGetSystemInfo(void *handle, SYSTEMINFO *info)
 
 uint32_t DL8InputGetPreferredTimings(void *handle, VDIF *timings, int *mode) { return get_input_timings(handle, timings, mode); }
 uint32_t DL8InputSetPreferredTimings(void *handle, const VDIF *timings, int mode) { return set_input_timings(handle, timings, mode); }
-uint32_t DL8InputGetEqualisation(void *handle, int *value) { return get_equalisation(handle, value); }
-uint32_t DL8InputSetEqualisation(void *handle, int value) { return set_equalisation(handle, value); }
+uint32_t DL8InputGetEqualisation(void *handle, int *value) { return get_level(handle, offsetof(SETTINGS, equalisation), value); }
+uint32_t DL8InputSetEqualisation(void *handle, int value) { return set_level(handle, offsetof(SETTINGS, equalisation), value, 7); }
 
 uint32_t DL8OutputGetPreferredTimings(void *handle, uint32_t output, VDIF *timings, int *mode)
 {

@@ -42,32 +42,15 @@ uint32_t X4DeviceGetGenlockStatus(void *handle, int *status)
     return OK;
 }
 
-uint32_t X4DeviceGetSmoothness(void *handle, int *smoothness)
-{
-    CONTROLLER *c = controller(handle);
-    if (!c)
-        return BAD_HANDLE;
-    *smoothness = c->settings.smoothness;
-    return OK;
-}
-
-uint32_t X4DeviceSetSmoothness(void *handle, int smoothness)
-{
-    CONTROLLER *c = controller(handle);
-    if (!c)
-        return BAD_HANDLE;
-    if (smoothness < 0 || smoothness > 4)
-        return BAD_ARGUMENT;
-    c->settings.smoothness = smoothness;
-    return OK;
-}
+uint32_t X4DeviceGetSmoothness(void *handle, int *smoothness) { return get_level(handle, offsetof(SETTINGS, smoothness), smoothness); }
+uint32_t X4DeviceSetSmoothness(void *handle, int smoothness) { return set_level(handle, offsetof(SETTINGS, smoothness), smoothness, 4); }
 
 uint32_t X4InputGetPreferredTimings(void *handle, VDIF *timings, int *mode) { return get_input_timings(handle, timings, mode); }
 uint32_t X4InputSetPreferredTimings(void *handle, const VDIF *timings, int mode) { return set_input_timings(handle, timings, mode); }
 /* The input runs at its preferred timings. */
 uint32_t X4InputGetCurrentTimings(void *handle, VDIF *timings, int *mode) { return get_input_timings(handle, timings, mode); }
-uint32_t X4InputGetEqualisation(void *handle, int *value) { return get_equalisation(handle, value); }
-uint32_t X4InputSetEqualisation(void *handle, int value) { return set_equalisation(handle, value); }
+uint32_t X4InputGetEqualisation(void *handle, int *value) { return get_level(handle, offsetof(SETTINGS, equalisation), value); }
+uint32_t X4InputSetEqualisation(void *handle, int value) { return set_level(handle, offsetof(SETTINGS, equalisation), value, 7); }
 
 uint32_t X4OutputGetPreferredTimings(void *handle, uint32_t output, VDIF *timings, int *mode)
 {
@@ -124,22 +107,5 @@ uint32_t X4OutputSetSlicing(void *handle, const OUTPUT *slicing)
     return OK;
 }
 
-uint32_t X4OutputGetNoSignalBehaviour(void *handle, int *state)
-{
-    CONTROLLER *c = controller(handle);
-    if (!c)
-        return BAD_HANDLE;
-    *state = c->settings.noSignalBehaviour;
-    return OK;
-}
-
-uint32_t X4OutputSetNoSignalBehaviour(void *handle, int state)
-{
-    CONTROLLER *c = controller(handle);
-    if (!c)
-        return BAD_HANDLE;
-    if (state < 0 || state > 1)
-        return BAD_ARGUMENT;
-    c->settings.noSignalBehaviour = state;
-    return OK;
-}
+uint32_t X4OutputGetNoSignalBehaviour(void *handle, int *state) { return get_level(handle, offsetof(SETTINGS, noSignalBehaviour), state); }
+uint32_t X4OutputSetNoSignalBehaviour(void *handle, int state) { return set_level(handle, offsetof(SETTINGS, noSignalBehaviour), state, 1); }

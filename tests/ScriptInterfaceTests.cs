@@ -226,6 +226,13 @@ namespace WallDesigner.Tests
             });
         }
 
+        // Presses Start on the upgrade dialog, which then stays open until the tool exits; OK on a box.
+        static DialogResult PressStart(Form form)
+        {
+            form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == Strings.Start && b.Enabled)?.PerformClick();
+            return form is UpgradeFlashForm ? DialogResult.None : DialogResult.OK;
+        }
+
         [Fact]
         public void UpgradeRunsToolForDeviceAndClosesWhenItExits()
         {
@@ -235,12 +242,7 @@ namespace WallDesigner.Tests
             {
                 ScriptInterface script = ui.Start();
                 ui.Messages.Clear();
-                ui.Answer = form =>
-                {
-                    Button start = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == Strings.Start && b.Enabled);
-                    start?.PerformClick();
-                    return form is UpgradeFlashForm ? DialogResult.None : DialogResult.OK;
-                };
+                ui.Answer = PressStart;
                 script.UpgradeDevice("X4A", DeviceType.x4, UpgradeType.Flash);
                 script.UpgradeDevice("X4A", DeviceType.x4, UpgradeType.Firmware);
                 script.UpgradeDevice("D\"1\\", DeviceType.dL8, UpgradeType.Firmware);
@@ -266,11 +268,7 @@ namespace WallDesigner.Tests
                 {
                     ScriptInterface script = ui.Start();
                     ui.Messages.Clear();
-                    ui.Answer = form =>
-                    {
-                        form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == Strings.Start && b.Enabled)?.PerformClick();
-                        return form is UpgradeFlashForm ? DialogResult.None : DialogResult.OK;
-                    };
+                    ui.Answer = PressStart;
                     script.UpgradeDevice("D1", DeviceType.dL8, UpgradeType.Flash);
                     Assert.StartsWith(Strings.FailedToUpgrade + ": ", ui.Messages.Single());
                 });
