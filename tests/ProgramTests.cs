@@ -75,13 +75,20 @@ namespace WallDesigner.Tests
             Assert.Null(Value("MaxScriptStatements_WD"));
         }
 
-        [Fact]
-        public void LayoutOnCommandLineSetsLayoutFolder()
+        static string NewLayoutFile()
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
             string file = Path.Combine(dir, "wall.wdl");
             File.WriteAllText(file, "{}");
+            return file;
+        }
+
+        [Fact]
+        public void LayoutOnCommandLineSetsLayoutFolder()
+        {
+            string file = NewLayoutFile();
+            string dir = Path.GetDirectoryName(file);
             Ui.Run(ui =>
             {
                 Settings.Default.LayoutDirectory = "";
@@ -91,6 +98,42 @@ namespace WallDesigner.Tests
                 new MainForm(new[] { file + ".missing" });
                 Assert.Equal(Strings.LayoutFileNotFound + ": " + file + ".missing", ui.Messages.Single());
                 Assert.Equal(dir, form.LayoutDirectory);
+            });
+        }
+
+        [Fact]
+        public void LayoutDroppedOrNavigatedToSetsLayoutFolder()
+        {
+            string file = NewLayoutFile();
+            string dir = Path.GetDirectoryName(file);
+            Ui.Run(ui =>
+            {
+                ui.Start();
+                MainForm window = ui.Window;
+                ui.Messages.Clear();
+                Settings.Default.LayoutDirectory = "";
+                DragEventArgs drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+                Ui.Deliver(window, "OnDragEnter", drop);
+                Assert.Equal(DragDropEffects.Copy, drop.Effect);
+                Ui.Deliver(window, "OnDragDrop", drop);
+                Assert.Equal(dir, window.LayoutDirectory);
+
+                drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file + ".missing" }), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+                Ui.Deliver(window, "OnDragDrop", drop);
+                Assert.Equal(Strings.LayoutFileNotFound + ": " + file + ".missing", ui.Messages.Single());
+                Assert.Equal(dir, window.LayoutDirectory);
+
+                // A navigation away from the program's pages loads the file as a layout instead.
+                Settings.Default.LayoutDirectory = "";
+                WebBrowser browser = window.Controls.OfType<WebBrowser>().Single();
+                WebBrowserNavigatingEventArgs navigation = new WebBrowserNavigatingEventArgs(new Uri(file), "");
+                Ui.Deliver(browser, "OnNavigating", navigation);
+                Assert.True(navigation.Cancel);
+                Assert.Equal(dir, window.LayoutDirectory);
+
+                navigation = new WebBrowserNavigatingEventArgs(new Uri(Path.Combine(window.RootDirectory, "index.html")), "");
+                Ui.Deliver(browser, "OnNavigating", navigation);
+                Assert.False(navigation.Cancel);
             });
         }
 

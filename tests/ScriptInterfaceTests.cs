@@ -115,6 +115,21 @@ namespace WallDesigner.Tests
         }
 
         [Fact]
+        public void DeviceChangeMessageRefreshesDeviceList()
+        {
+            Ui.Run(ui =>
+            {
+                ScriptInterface script = ui.Start();
+                BaseDevice x4b = script.GetDeviceObject("X4B", DeviceType.x4);
+                Plug("X4A", "D1");
+                Thread.Sleep(1100);
+                Ui.Deliver(ui.Window, "WndProc", Message.Create(ui.Window.Handle, 0x0219, IntPtr.Zero, IntPtr.Zero));
+                Assert.False(x4b.IsValid);
+                Assert.DoesNotContain("X4B", script.GetDeviceList());
+            });
+        }
+
+        [Fact]
         public void X4SettingsAreWrittenReadBackAndNotRewritten()
         {
             Ui.Run(ui =>
@@ -223,6 +238,87 @@ namespace WallDesigner.Tests
 
                 script = ui.Start();
                 Assert.Equal(new[] { "X4A/X4 X4A/0", "X4B/Flashed wall/0", "D1/DL8 D1/1" }, Devices(script));
+            });
+        }
+
+        // Types a name into the next file dialog and presses its Open or Save button; what opens after it is cancelled.
+        static Func<Form, DialogResult> TypeFileName(string name)
+        {
+            bool typed = false;
+            return form =>
+            {
+                if (typed)
+                {
+                    return DialogResult.Cancel;
+                }
+                typed = true;
+                form.ActiveControl.Text = name;
+                ((Button)form.AcceptButton).PerformClick();
+                return DialogResult.None;
+            };
+        }
+
+        [Fact]
+        public void LayoutIsSavedAndOpenedThroughDialogsInLastFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            Ui.Run(ui =>
+            {
+                Settings.Default.LayoutDirectory = "";
+                ScriptInterface script = ui.Start();
+                ui.Answer = TypeFileName(Path.Combine(dir, "saved.wdl"));
+                Assert.Equal("saved.wdl", script.SaveLayoutFile("wall.wdl", "{\"walls\":4}"));
+                Assert.Equal("{\"walls\":4}", File.ReadAllText(Path.Combine(dir, "saved.wdl")).TrimEnd());
+
+                // The open dialog starts in the folder saved to, where the short name is found.
+                ui.Answer = TypeFileName("saved.wdl");
+                Dictionary<string, string> opened = new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(script.LoadLayoutFile());
+                Assert.Equal("saved.wdl", opened["Name"]);
+                Assert.Equal("{\"walls\":4}", opened["Contents"].TrimEnd());
+
+                ui.Answer = form => DialogResult.Cancel;
+                Assert.Equal("null", script.LoadLayoutFile());
+            });
+        }
+
+        [Fact]
+        public void MediaListHasHtmlMediaFilesAndPassesOverMissingFolders()
+        {
+            string media = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HTML", "Media");
+            string clip = Path.Combine(media, "clip.mp4");
+            Directory.CreateDirectory(media);
+            File.WriteAllText(clip, "");
+            try
+            {
+                Ui.Run(ui =>
+                {
+                    ScriptInterface script = ui.Start();
+                    Assert.Contains(clip, new JavaScriptSerializer().Deserialize<List<string>>(script.GetMediaList()));
+                });
+            }
+            finally
+            {
+                Directory.Delete(media, true);
+            }
+        }
+
+        [Fact]
+        public void MessageBoxShowsTextAndReturnsButtonPressed()
+        {
+            Ui.Run(ui =>
+            {
+                ScriptInterface script = ui.Start();
+                ui.Messages.Clear();
+                // Presses the box's last button: No on a YesNo box.
+                ui.Answer = form =>
+                {
+                    form.Controls.OfType<Button>().Last().PerformClick();
+                    return DialogResult.None;
+                };
+                Assert.Equal("No", script.ShowMessageBox("Save the wall?", "YesNo", "Question"));
+                Assert.Equal("OK", script.ShowMessageBox("Unknown buttons", "Maybe", "Question"));
+                Assert.Equal(new[] { "Save the wall?", "Unknown buttons" }, ui.Messages);
             });
         }
 

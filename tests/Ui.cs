@@ -77,9 +77,20 @@ namespace WallDesigner.Tests
             return ScriptInterface.Instance;
         }
 
+        public MainForm Window
+        {
+            get { return Application.OpenForms.OfType<MainForm>().Single(); }
+        }
+
         public void Close()
         {
-            Application.OpenForms.OfType<MainForm>().Single().Close();
+            Window.Close();
+        }
+
+        /// <summary>Calls a control's protected method, as Windows Forms does when an event or message arrives.</summary>
+        public static void Deliver(Control control, string method, object argument)
+        {
+            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new[] { argument });
         }
 
         /// <summary>Handles the window's messages until the condition holds or the time is up.</summary>
