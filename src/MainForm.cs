@@ -173,6 +173,7 @@ namespace WallDesigner
             if (stream.Length > (1024 * 1024))
             {
                 // Drop any layout above 1Mb in size 
+                stream.Dispose();
                 contents = string.Empty;
                 return;
             }

@@ -141,6 +141,11 @@ namespace WallDesigner
 				X4Interface.Free(hX4DLL);
 				hX4DLL = IntPtr.Zero;
 			}
+			if (hDL8DLL != IntPtr.Zero)
+			{
+				DL8Interface.Free(hDL8DLL);
+				hDL8DLL = IntPtr.Zero;
+			}
 			GC.SuppressFinalize(this);
 		}
 
@@ -342,7 +347,7 @@ namespace WallDesigner
 			BaseDevice device = null;
 			// An unknown serial gets a placeholder with a zero handle. It is stored so that later
 			// calls and refreshes return, and reopen, that same object. A type other than x4 or
-			// dL8 yields null.
+			// dL8 yields null, and nothing is stored.
 			if (!devices.TryGetValue(serialNumber, out device))
 			{
 				// Need to create new object to return one that is not connected
@@ -355,7 +360,10 @@ namespace WallDesigner
 						device = new DL8Device(IntPtr.Zero);
 						break;
 				}
-				devices[serialNumber] = device;
+				if (device != null)
+				{
+					devices[serialNumber] = device;
+				}
 			}
 			return device;
 		}
@@ -537,6 +545,7 @@ namespace WallDesigner
             flashUpgrading = true;
 			upgradeForm.ShowDialog(mainWindow);
             flashUpgrading = false;
+			upgradeForm.Dispose();
 		}
 
 		public void CommitUnsavedDeviceSettings()

@@ -414,10 +414,9 @@ namespace WallDesigner
                     CommonInterface.TIMINGMODE mode = CommonInterface.GetTimingModeFromFlags(VDIF.Flags);
 
                     success = CheckResult(X4Interface.OutputSetDefaultTimings(this.hDevice, outputId, ref VDIF, mode));
-                    // The two results are ORed, so the change is cached and marked unsaved if
-                    // either call succeeds. This holds even when the default timings were rejected
-                    // and only the source switch took effect.
-                    success |= CheckResult(X4Interface.OutputSetTimingSource(this.hDevice, outputId, X4Interface.TIMINGSOURCE.DEFAULT, outputId));
+                    // The source is switched only once the defaults are taken, and the change is
+                    // cached and marked unsaved only when both calls succeed.
+                    success = success && CheckResult(X4Interface.OutputSetTimingSource(this.hDevice, outputId, X4Interface.TIMINGSOURCE.DEFAULT, outputId));
                 } else
                 {
                     success = CheckResult(X4Interface.OutputSetTimingSource(this.hDevice, outputId, X4Interface.TIMINGSOURCE.MONITOR, outputId));

@@ -13,6 +13,7 @@ typedef struct __attribute__((packed)) {
 } SYSTEMINFO;
 
 uint32_t DL8Load(void **library) { *library = LIBRARY_HANDLE; return OK; }
+uint32_t DL8Free(void *library) { return library == LIBRARY_HANDLE ? OK : BAD_HANDLE; }
 
 uint32_t DL8DeviceGetCount(void *library, uint32_t *count) { return get_count("DL8_SERIALS", library, count); }
 uint32_t DL8DeviceGetSerialNumber(void *library, uint32_t index, char *serial) { return get_serial_number("DL8_SERIALS", library, index, serial); }

@@ -111,6 +111,10 @@ namespace WallDesigner.Tests
                 Assert.IsType<DL8Device>(unknown);
                 Assert.False(unknown.IsValid);
                 Assert.Equal("null", unknown.SystemInfo);
+
+                // A type that is neither controller gives no object, and the list still reads.
+                Assert.Null(script.GetDeviceObject("OTHER", (DeviceType)2));
+                Assert.Equal(new[] { "X4A/X4 X4A/0", "X4B/X4 X4B/0", "D1/DL8 D1/1" }, Devices(script));
             });
         }
 

@@ -4,9 +4,10 @@ namespace mshtml
 
     /// <summary>
     /// TypeIdentifier together with these GUIDs makes these local declarations match the mshtml COM
-    /// interfaces, so the DispIds must keep their published values.
+    /// interfaces. They hold only the members used, not the interfaces' vtable slots, so calls go
+    /// through IDispatch by DispId, and the DispIds must keep their published values.
     /// </summary>
-    [ComImport, Guid("3050F48B-98B5-11CF-BB82-00AA00BDCE0B"), TypeIdentifier]
+    [ComImport, Guid("3050F48B-98B5-11CF-BB82-00AA00BDCE0B"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLEventObj2
     {
         bool altKey { [DispId(0x3ea)] get; [DispId(0x3ea)] [param: In] set; }
@@ -14,13 +15,13 @@ namespace mshtml
         bool shiftKey { [DispId(0x3ec)] get; [DispId(0x3ec)] [param: In] set; }
     }
 
-    [ComImport, TypeIdentifier, Guid("3050F32D-98B5-11CF-BB82-00AA00BDCE0B")]
+    [ComImport, TypeIdentifier, Guid("3050F32D-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLEventObj
     {
         int keyCode { [DispId(0x3f3)] get; [DispId(0x3f3)] [param: In] set; }
     }
 
-    [ComImport, TypeIdentifier, Guid("3050F69A-98B5-11CF-BB82-00AA00BDCE0B")]
+    [ComImport, TypeIdentifier, Guid("3050F69A-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLDocument4
     {
         /// <summary>
@@ -32,7 +33,7 @@ namespace mshtml
         IHTMLEventObj CreateEventObject([In, Optional, MarshalAs(UnmanagedType.Struct)] ref object pvarEventObject);
     }
 
-    [ComImport, Guid("3050F673-98B5-11CF-BB82-00AA00BDCE0B"), TypeIdentifier]
+    [ComImport, Guid("3050F673-98B5-11CF-BB82-00AA00BDCE0B"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLElement3
     {
         /// <summary>
