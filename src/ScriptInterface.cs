@@ -165,8 +165,8 @@ namespace WallDesigner
             // Calls within one second of the last refresh keep the current list. The first call
             // always refreshes because lastRefreshTime starts at DateTime.MinValue. No device is
             // opened or closed while an upgrade dialog is shown.
-            TimeSpan T = DateTime.Now - lastRefreshTime;
-            if ((T.Duration().TotalSeconds < 1) || flashUpgrading)
+            TimeSpan sinceLastRefresh = DateTime.Now - lastRefreshTime;
+            if ((sinceLastRefresh.Duration().TotalSeconds < 1) || flashUpgrading)
             {
                 return;
             }
@@ -484,12 +484,12 @@ namespace WallDesigner
             }
 
             // My Documents, Media folder
-            string docs, right;
+            string docs, mediaDir;
             try
             {
                 docs = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                right = Path.Combine(docs, Strings.WallDesigner, "Media");
-                fileList.AddRange(Directory.GetFiles(right));
+                mediaDir = Path.Combine(docs, Strings.WallDesigner, "Media");
+                fileList.AddRange(Directory.GetFiles(mediaDir));
             }
             catch (Exception) {
             }

@@ -112,20 +112,20 @@ namespace WallDesigner
 			// Flash program. If they do, get it to the front. 
 			if (flashProcess != null && !flashProcess.HasExited)
             {
-                IntPtr intPtr = IntPtr.Zero;
+                IntPtr hWnd = IntPtr.Zero;
                 // FindWindowEx with a zero parent walks the top-level windows one after another,
                 // starting after the previous handle. It returns zero after the last one, which
                 // ends the loop.
                 do
                 {
                     int processId = 0;
-                    intPtr = FindWindowEx(IntPtr.Zero, intPtr, null, null);
-                    GetWindowThreadProcessId(intPtr, out processId);
+                    hWnd = FindWindowEx(IntPtr.Zero, hWnd, null, null);
+                    GetWindowThreadProcessId(hWnd, out processId);
                     if (processId == flashProcess.Id)
                     {
-                        SetForegroundWindow(intPtr);
+                        SetForegroundWindow(hWnd);
                     }
-                } while (intPtr != IntPtr.Zero);
+                } while (hWnd != IntPtr.Zero);
             }
         }
 
