@@ -105,15 +105,11 @@ namespace WallDesigner
             //
             webBrowser.ObjectForScripting = scriptInterface;
 
-            // Get the Index HTML file name
-            //
-            string filename = "index.html";
-
             // Suppress Script errors
             webBrowser.ScriptErrorsSuppressed = true;
 
             // Navigate to index.html
-            webBrowser.Navigate(Path.Combine(rootDirectory, filename));
+            webBrowser.Navigate(Path.Combine(rootDirectory, "index.html"));
         }
 
         /// <summary>

@@ -25,8 +25,7 @@ namespace WallDesigner
         static void Main(string[] args)
         {
             // Set web browser emulation level, so that JavaScript is executed in IE11 mode
-            Process p = Process.GetCurrentProcess();
-            string processName = p.MainModule.ModuleName;
+            string processName = Process.GetCurrentProcess().MainModule.ModuleName;
 
             RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION");
             if (key != null)
@@ -47,7 +46,7 @@ namespace WallDesigner
 
             // Turning off local machine lockdown for this process allows script in locally loaded
             // pages to run without prompts.
-            CoInternetSetFeatureEnabled((UInt32)8 /* FEATURE_LOCALMACHINE_LOCKDOWN */, (UInt32)2 /* SET_FEATURE_ON_PROCESS */, false);
+            CoInternetSetFeatureEnabled(8 /* FEATURE_LOCALMACHINE_LOCKDOWN */, 2 /* SET_FEATURE_ON_PROCESS */, false);
 
             key = Registry.LocalMachine.OpenSubKey("Software\\" + Strings.WallDesigner);
             if (key != null)

@@ -302,8 +302,7 @@ namespace WallDesigner
 				{
 					return null;
 				}
-				string fileContents = File.ReadAllText(fullPath);
-				return fileContents;
+				return File.ReadAllText(fullPath);
 			}
 			catch
             {
@@ -337,8 +336,7 @@ namespace WallDesigner
 					devList.Add(new DeviceInfo(kvp.Key, kvp.Value.FriendlyName, kvp.Value.Type));
 				}
 			}
-			string result = serializer.Serialize(devList);
-			return result;
+			return serializer.Serialize(devList);
 		}
 
 		public BaseDevice GetDeviceObject(string serialNumber, DeviceType type)
@@ -508,8 +506,7 @@ namespace WallDesigner
             }
             catch (Exception) { }
 
-			string result = serializer.Serialize(fileList);
-			return result;
+			return serializer.Serialize(fileList);
 		}
 
 		#region Measurement functions

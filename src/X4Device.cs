@@ -122,7 +122,7 @@ namespace WallDesigner
                     {
                         // The struct is serialised as JSON for the script side. The string "null"
                         // below is the JSON literal for a failed read, not an empty value.
-                        return ScriptInterface.Instance.Serializer.Serialize((object)systemInfo);
+                        return ScriptInterface.Instance.Serializer.Serialize(systemInfo);
                     }
                 }
 
