@@ -95,7 +95,7 @@ namespace WallDesigner
 				// in its lower 16 bits, so 0x30009 means 3.9. Version 3.9 passes and 3.8 (0x30008)
 				// fails. On failure or an exception neither controller library is loaded, and
 				// HasAccessToHardware returns false.
-				if (result == 0 && siVersionHi >= (0x3 << 0x10) + 0x9)
+				if (result == 0 && siVersionHi >= (3 << 16) + 9)
 				{
 					success = true;
 				}
